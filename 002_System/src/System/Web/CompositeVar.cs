@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Web;
+using System.Web.UI;
+
+namespace System.Web
+{
+    public class CompositeVar<T> : Local.Var<T>
+    {
+        private List<object> _targetObjects { get; set; }
+
+        private object[] _souceObjects { get; set; }
+
+        private string PropertyName { get; set; }
+
+        public CompositeVar(string key, List<object> targetObjects, params object[] sourceObjects)
+            : this(default(T), key, targetObjects, sourceObjects) { }
+
+        public CompositeVar(T defaultValue, string key, List<object> targetObjects, params object[] sourceObjects)
+            : base(defaultValue, key)
+        {
+            _targetObjects = targetObjects;
+            _souceObjects = sourceObjects;
+        }
+
+        /// <summary>
+        /// Hides the base Value with new, so code holding this object as Local.Var&lt;T&gt; reads
+        /// and writes the base property instead.
+        /// </summary>
+        public new T Value
+        {
+           get
+            {
+                Sources src;
+                foreach (var obj in _souceObjects)
+                {
+                    // Sources entries are read through the base store one at a time, in the order
+                    // given; any other object is read as a control.
+                    if (obj.GetType() == typeof(Sources))
+                    {
+                        var res = Get(_key, out src, new Sources[] { ((Sources)obj) });
+                        if (src != Sources.None)
+                            return res;
+                    }
+                    else
+                    {
+                        PropertyName = GetInputPropertyName(obj);
+                        var res = GetPropertyValue<Object>(obj, PropertyName);
+                        // A null property moves on to the next source. Any non-null value, even
+                        // empty text, ends the search.
+                        if (res != null)
+                            return Serialization.FromJson<T>(res.ToString());
+                    }
+                }
+                // No source yielded a value, so this returns default(T), not the constructor's
+                // defaultValue.
+                return default(T);
+            }
+            set
+            {
+                foreach (var obj in _targetObjects)
+                {
+                    // Target flags must be boxed as byte, like the Targets fields. An int such as
+                    // 1 fails this test and is handled as a control.
+                    if (obj.GetType() == typeof(byte))
+                    {
+                        Set(_key, value, ((byte)obj));
+                    }
+                    else
+                    {
+                        PropertyName = GetInputPropertyName(obj);
+                        SetPropertyValue<string>(obj, PropertyName, Serialization.ToJson<T>(value));
+                    }
+                }
+            }
+        }
+
+        public static string GetInputPropertyName(Object obj)
+        {
+            // Matches the exact type name, so subclasses of these controls fall through to "Text".
+            string InputType = obj.GetType().Name;
+            switch (InputType)
+            {
+                case "CheckBox":
+                    return "Checked";
+                case "DropDownList":
+                    return "SelectedValue";
+                case "RadioButtonList":
+                    return "SelectedValue";
+                default:
+                    return "Text";
+            }
+        }
+
+        public void StoreProperty(Control control, string propertyName, Sources sources, bool restore)
+        {
+            // When restore is true, nothing is written.
+            if (!restore)
+            {
+                var value = Get(Key + control.ID, sources);
+                SetPropertyValue<string>(control, propertyName, value.ToString());
+            }
+        }
+
+        private T1 GetPropertyValue<T1>(object obj, string propertykey)
+        {
+            System.Reflection.PropertyInfo p = obj.GetType().GetProperty(propertykey);
+            return (T1)p.GetValue(obj, null);
+        }
+
+        private void SetPropertyValue<T1>(object obj, string propertykey, T1 value)
+        {
+            System.Reflection.PropertyInfo p = obj.GetType().GetProperty(propertykey);
+            if (!((T1)p.GetValue(obj, null)).Equals(value))
+                p.SetValue(obj, value, null);
+        }
+    }
+}
