@@ -93,7 +93,7 @@ namespace Cydedex
         }
 
         public InFileCacheStore(dynamic defaultValue, string key, Scopes scope, TimeSpan lifeTime, bool isCompressed, bool isEncrypted)
-            : base(defaultValue, key, scope, lifeTime, isCompressed, isEncrypted)
+            : base((object)defaultValue, key, scope, lifeTime, isCompressed, isEncrypted)
         {
         }
     }

@@ -819,14 +819,14 @@ namespace Cydedex
                         // The value is written to the request cookies as well, so a later Get in
                         // the same request sees the new value before the browser sends it back.
                         response.Cookies[key].Value = value;
-                        request.Cookies[key].Value = value;
+                        request.Cookies.Set(response.Cookies[key]);
                     }
                     else
                     {
                         // With a subkey, only that entry inside the named cookie's value
                         // collection changes. The other entries of that cookie are kept.
                         response.Cookies[keyParts[0]][keyParts[1]] = value;
-                        request.Cookies[keyParts[0]][keyParts[1]] = value;
+                        request.Cookies.Set(response.Cookies[keyParts[0]]);
                     }
 
                     HttpCookie coockie = moreThanKeyExists ? response.Cookies[keyParts[0]] : response.Cookies[key];

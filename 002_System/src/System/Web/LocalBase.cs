@@ -96,7 +96,7 @@ namespace System.Web
             string strValue = Serialization.ToJson<T>(value);
 
             if (compressValue)
-                return SetCookie(key, strValue.ZipToBase64String(), lifeTime, false, path, domain, httpOnly, secure);
+                return SetCookie(key, Cydedex.Compressor.CompressToBase64(strValue), lifeTime, false, path, domain, httpOnly, secure);
             else
                 return SetCookie(key, strValue, lifeTime, false, path, domain, httpOnly, secure);
         }
@@ -177,7 +177,7 @@ namespace System.Web
             {
                 // Compress?
                 if (compressValue)
-                    value = value.ZipToBase64String();
+                    value = Cydedex.Compressor.CompressToBase64(value);
 
                 string[] cookieKeys = key.Split(new char[] { KeyDelimiter }, 2);
                 bool isMultiValueCookieKey = cookieKeys.Length > 1;
@@ -304,7 +304,7 @@ namespace System.Web
 
 
             if (decompress)
-                ret = ret.UnzipFromBase64String(true);
+                ret = Cydedex.Compressor.UncompressFromBase64(ret, true);
 
             return ret;
         }
@@ -421,7 +421,7 @@ namespace System.Web
             string value = _ctx.Request.QueryString[key];
 
             if (uncompress)
-                return HttpUtility.UrlDecode(value, System.Text.Encoding.UTF8).UnzipFromBase64String(true);
+                return Cydedex.Compressor.UncompressFromBase64(HttpUtility.UrlDecode(value, System.Text.Encoding.UTF8), true);
             else
                 return value;
         }
@@ -534,7 +534,7 @@ namespace System.Web
             NameValueCollection queryString = GetEditableCopy(originalQueryString);
             string strValue = Serialization.ToJson<T>(value, Encoder.Url, false);
             if (compressValue)
-                strValue = HttpUtility.UrlEncode(strValue.ZipToBase64String());
+                strValue = HttpUtility.UrlEncode(Cydedex.Compressor.CompressToBase64(strValue));
 
             if (value != null)
             {

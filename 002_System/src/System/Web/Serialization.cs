@@ -66,7 +66,7 @@ namespace System.Web
                 case Encoder.Url:
                     return HttpUtility.UrlEncode(jsonTxt);
                case Encoder.GZipUtf8:
-                    return Compression.ZipToBase64String(jsonTxt);
+                    return Cydedex.Compressor.CompressToBase64(jsonTxt);
                 default:
                     return jsonTxt;
             }
@@ -94,7 +94,7 @@ namespace System.Web
                     jsonText = HttpUtility.UrlDecode(jsonText);
                     break;
                 case Encoder.GZipUtf8:
-                    jsonText = Compression.UnzipFromBase64String(jsonText, true);
+                    jsonText = Cydedex.Compressor.UncompressFromBase64(jsonText, true);
                     break;
             }
 

@@ -1,0 +1,68 @@
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Reflection;
+using System.IO;
+using System.Web;
+using System.Web.Hosting;
+using System.Web.Security;
+using System.Web.SessionState;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Cydedex.Tests
+{
+    /// <summary>
+    /// Builds in-process page requests: a session, cookies a browser supports, the file cache in a
+    /// temporary folder.
+    /// </summary>
+    public static class Web
+    {
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "cydedex-tests-" + Guid.NewGuid().ToString("N"));
+
+        static Web()
+        {
+            Directory.CreateDirectory(Folder);
+            AppDomain domain = AppDomain.CurrentDomain;
+            domain.SetData(".appPath", Folder);
+            domain.SetData(".appVPath", "/");
+            domain.SetData(".hostingVirtualPath", "/");
+            domain.SetData(".hostingInstallDir", Folder);
+            // appSettings are read-only at run time: the test opens them to point the cache here.
+            NameValueCollection settings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
+            settings.Set("InFileCacheFolderPath", Path.Combine(Folder, "cache"));
+            settings.Set("InFileCacheDeployedFolderPath", Path.Combine(Folder, "cache"));
+            // Mono reads the machine key's settings once, and fails to inside a hand-made request.
+            MachineKey.Protect(new byte[1]);
+        }
+
+        /// <summary>
+        /// A new visitor's request to /page.aspx with the given query.
+        /// </summary>
+        public static HttpContext Request(string query = "")
+        {
+            return Request(query, null);
+        }
+
+        /// <summary>
+        /// The next request of the visitor of previous: its session, and the cookies it was sent.
+        /// </summary>
+        public static HttpContext Request(string query, HttpContext previous)
+        {
+            var context = new HttpContext(new SimpleWorkerRequest("/", Folder, "page.aspx", query, new StringWriter()));
+            context.Request.Browser = new HttpBrowserCapabilities { Capabilities = new Hashtable { { "cookies", "true" } } };
+            IHttpSessionState session = previous == null
+                ? new HttpSessionStateContainer(Guid.NewGuid().ToString("N"), new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false)
+                : SessionStateUtility.GetHttpSessionStateFromContext(previous);
+            SessionStateUtility.AddHttpSessionStateToContext(context, session);
+            if (previous != null)
+                foreach (string name in previous.Response.Cookies.AllKeys)
+                    context.Request.Cookies.Add(new HttpCookie(name, previous.Response.Cookies[name].Value));
+            HttpContext.Current = context;
+            return context;
+        }
+    }
+}
