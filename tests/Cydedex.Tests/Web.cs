@@ -30,11 +30,6 @@ namespace Cydedex.Tests
             domain.SetData(".appVPath", "/");
             domain.SetData(".hostingVirtualPath", "/");
             domain.SetData(".hostingInstallDir", Folder);
-            // appSettings are read-only at run time: the test opens them to point the cache here.
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
-            settings.Set("InFileCacheFolderPath", Path.Combine(Folder, "cache"));
-            settings.Set("InFileCacheDeployedFolderPath", Path.Combine(Folder, "cache"));
             // Mono reads the machine key's settings once, and fails to inside a hand-made request.
             MachineKey.Protect(new byte[1]);
         }
@@ -52,7 +47,7 @@ namespace Cydedex.Tests
         /// </summary>
         public static HttpContext Request(string query, HttpContext previous)
         {
-            var context = new HttpContext(new SimpleWorkerRequest("/", Folder, "page.aspx", query, new StringWriter()));
+            var context = new HttpContext(new WorkerRequest(query));
             context.Request.Browser = new HttpBrowserCapabilities { Capabilities = new Hashtable { { "cookies", "true" } } };
             IHttpSessionState session = previous == null
                 ? new HttpSessionStateContainer(Guid.NewGuid().ToString("N"), new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false)
@@ -62,7 +57,26 @@ namespace Cydedex.Tests
                 foreach (string name in previous.Response.Cookies.AllKeys)
                     context.Request.Cookies.Add(new HttpCookie(name, previous.Response.Cookies[name].Value));
             HttpContext.Current = context;
+            // Mono's web configuration reads no Web.config outside a server, and its appSettings
+            // are read-only: the test opens them to point the file cache at its folder.
+            NameValueCollection settings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
+            settings.Set("InFileCacheFolderPath", Path.Combine(Folder, "cache"));
+            settings.Set("InFileCacheDeployedFolderPath", Path.Combine(Folder, "cache"));
             return context;
+        }
+
+        private class WorkerRequest : SimpleWorkerRequest
+        {
+            public WorkerRequest(string query)
+                : base("/", Folder, "page.aspx", query, new StringWriter())
+            {
+            }
+
+            public override string MapPath(string path)
+            {
+                return Path.Combine(Folder, path.TrimStart('/'));
+            }
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Cydedex
             get
             {
                 // Unlike Get<T>, the untyped read and write take no HttpContext.
-                return Storage.Session.Get(Key);
+                return Storage.Session.Get<object>(Key);
             }
             set
             {

@@ -1119,8 +1119,7 @@ namespace Cydedex
             /// <returns>A string if the file exits and the JSON value could be deserialzed to string.</returns>
             public static string Get(string key, bool decrypt)
             {
-                string filePath = GetFilePath(key);
-                return Get(null, filePath, key, decrypt);
+                return Get(null, key, key, decrypt);
             }
 
             /// <summary>
@@ -1134,8 +1133,7 @@ namespace Cydedex
             /// <returns>A string if the file exits and the JSON value could be deserialzed to string.</returns>
             public static string Get(string folderPath, string key, bool decrypt)
             {
-                string filePath = GetFilePath(folderPath, key);
-                return Get(folderPath, filePath, key, decrypt);
+                return Get(folderPath, key, key, decrypt);
             }
 
             /// <summary>
@@ -1153,15 +1151,15 @@ namespace Cydedex
                 // GetFilePath resolves against DefaultFolderPath whatever folder is passed to it
                 // (see its body below). The folderPath argument here only matters for the expiry
                 // removal further down.
-                fileName = GetFilePath(folderPath ?? DefaultFolderPath, fileName);
-                if (!File.Exists(fileName)) return null;
+                string filePath = GetFilePath(folderPath ?? DefaultFolderPath, fileName);
+                if (!File.Exists(filePath)) return null;
 
                 try
                 {
                     // The whole file is one JSON dictionary mapping keys to entries, so every read
                     // loads and parses every entry in that file. This is why MaximumFileSize
                     // limits the file size.
-                    Dictionary<string, InFileCacheData> cacheItem = Cydedex.Helpers.Serializer.Deserialize<Dictionary<string, InFileCacheData>>(File.ReadAllText(fileName), true);
+                    Dictionary<string, InFileCacheData> cacheItem = Cydedex.Helpers.Serializer.Deserialize<Dictionary<string, InFileCacheData>>(File.ReadAllText(filePath), true);
                     if (cacheItem != null && cacheItem.Keys.Contains(key))
                     {
                         // An entry with no ExpiryDate is treated as expiring at DateTime.MaxValue,
@@ -1233,8 +1231,7 @@ namespace Cydedex
             /// <param name="throwExceptionOnSerializationError">true to throw exception when failed</param>
             public static void Set<T>(string folderPath, string key, T value, TimeSpan? lifeTime, bool encrypt, bool throwExceptionOnSerializationError)
             {
-                string filePath = GetFilePath(folderPath, key);
-                Set(folderPath, filePath, key, value, lifeTime, encrypt, throwExceptionOnSerializationError);
+                Set(folderPath, key, key, value, lifeTime, encrypt, throwExceptionOnSerializationError);
             }
 
 
