@@ -66,11 +66,27 @@ namespace Cydedex.Tests
             return context;
         }
 
+        /// <summary>
+        /// The body that the request's response has sent so far.
+        /// </summary>
+        public static string Output(HttpContext context)
+        {
+            return ((WorkerRequest)((IServiceProvider)context).GetService(typeof(HttpWorkerRequest))).Writer.ToString();
+        }
+
         private class WorkerRequest : SimpleWorkerRequest
         {
+            public readonly StringWriter Writer;
+
             public WorkerRequest(string query)
-                : base("/", Folder, "page.aspx", query, new StringWriter())
+                : this(query, new StringWriter())
             {
+            }
+
+            private WorkerRequest(string query, StringWriter writer)
+                : base("/", Folder, "page.aspx", query, writer)
+            {
+                Writer = writer;
             }
 
             public override string MapPath(string path)

@@ -189,13 +189,13 @@ namespace System.Web
 
                     // Also add it the request cookie collection to keep it synchronized, because sometimes code might be depending
                     // on the new cookie's existance by looking for it in the request collection.
-                    request.Cookies[key].Value = value;
+                    request.Cookies.Set(cookie);
                 }
                 else
                 {
                     cookie = response.Cookies[cookieKeys[0]];
                     cookie[cookieKeys[1]] = value;
-                    request.Cookies[cookieKeys[0]][cookieKeys[1]] = value;
+                    request.Cookies.Set(cookie);
                 }
 
                 // Set cookie options
@@ -421,7 +421,7 @@ namespace System.Web
             string value = _ctx.Request.QueryString[key];
 
             if (uncompress)
-                return Cydedex.Compressor.UncompressFromBase64(HttpUtility.UrlDecode(value, System.Text.Encoding.UTF8), true);
+                return HttpUtility.UrlDecode(Cydedex.Compressor.UncompressFromBase64(value, true), System.Text.Encoding.UTF8);
             else
                 return value;
         }
