@@ -324,7 +324,7 @@ namespace System.Web
                 if ((targetTypes & Targets.Cookie) != 0)
                     SetCookie(key, value, this.CookieLifeTime, this.CompressCookie, this.EncryptCookie, this.CookiePath, this.CookieDomain, this.CookieIsHttpOnly, this.CookieIsSecure);
                 if ((targetTypes & Targets.QueryString) != 0)
-                    SetQueryString(key, value, this.CompressQueryString, this.EncryptQueryString);
+                    Cydedex.Storage.QueryString.Set(false, key, Serialization.ToJson(value), this.CompressQueryString, this.EncryptQueryString);
                 if ((targetTypes & Targets.Cache) != 0)
                     SetCache(key, value, this.CacheLifeTime, this.CacheDependencies, this.CacheItemPriority, this.CacheItemRemovedCallback);
                 if ((targetTypes & Targets.SharedCache) != 0)
@@ -334,7 +334,7 @@ namespace System.Web
                 // Anchor has no matching Source, so a value written only there is never read back
                 // through this Var.
                 if ((targetTypes & Targets.Anchor) != 0)
-                    SetAnchor(LocalBase.ConstructQueryString(true, new object[] { key, value }).ToString());
+                    SetAnchor(LocalBase.ToQueryText(true, new object[] { key, value }).ToString());
             }
             #endregion
 
@@ -469,7 +469,7 @@ namespace System.Web
             }
 
             public string ToString(
-                    Format encoder,
+                    Encoder encoder,
                     bool serializePrimitives
                 )
             {
@@ -487,7 +487,7 @@ namespace System.Web
 
                 )
             {
-                Value = Serialization.FromJson<T>(serializedText, Format.None, deserializePrimitives);
+                Value = Serialization.FromJson<T>(serializedText, Encoder.None, deserializePrimitives);
             }
 
             /// <summary>
@@ -552,7 +552,7 @@ namespace System.Web
             public int GetCompressionLevel()
             {
                 var val = Serialization.ToJson(this.Value);
-                var cmp = Compression.CompressToBase64(val);
+                var cmp = Cydedex.Compressor.CompressToBase64(val);
                 return 100 * cmp.Length / val.Length;
             }
             #endregion
@@ -579,6 +579,17 @@ namespace System.Web
             public UIPersistence(string propertyName, params Control[] controls) : this((string)null, Sources.Session, propertyName, controls) { }
             public UIPersistence(Sources sourceType, string propertyName, params Control[] controls) : this((string)null, sourceType, propertyName, controls) { }
 
+            /// <summary>
+            /// The controls' property values are stored under parentKey in the given source.
+            /// </summary>
+            public UIPersistence(string parentKey, Sources sourceType, string propertyName, params Control[] controls)
+                : base(parentKey, sourceType)
+            {
+                _parentKey = parentKey;
+                _propertyName = propertyName;
+                _controls = controls;
+            }
+
             public static void PersistValues(string parentKey, bool isPostBack, Sources sourceType, string propertyName, params Control[] controls)
             {
                 new UIPersistence<T>(parentKey, sourceType, propertyName, controls).PersistValues(isPostBack);
@@ -599,7 +610,7 @@ namespace System.Web
                 {  
                     if (isPostBack)
                     {
-                        T val = LocalBase.Reflection.GetPropertyValue<T>(c, this._propertyName);
+                        T val = Cydedex.Helpers.Reflector.GetPropertyValue<T>(c, this._propertyName);
                         this.SetValue(this._parentKey + KeyDelimiter + c.ID, val);
                     }
                     else
@@ -608,7 +619,7 @@ namespace System.Web
                         // A null stored value leaves the control unchanged. For a value type T, a
                         // missing key gives default(T), which is not null, so it is applied.
                         if (val != null)
-                            LocalBase.Reflection.SetPropertyValue<T>(c, this._propertyName, val, true);
+                            Cydedex.Helpers.Reflector.SetPropertyValue<T>(c, this._propertyName, val, true);
                     }
 
                 }

@@ -5,114 +5,112 @@ using System.Web.UI;
 
 namespace System.Web
 {
-    public class CompositeVar<T> : Local.Var<T>
+    public partial class Local
     {
-        private List<object> _targetObjects { get; set; }
-
-        private object[] _souceObjects { get; set; }
-
-        private string PropertyName { get; set; }
-
-        public CompositeVar(string key, List<object> targetObjects, params object[] sourceObjects)
-            : this(default(T), key, targetObjects, sourceObjects) { }
-
-        public CompositeVar(T defaultValue, string key, List<object> targetObjects, params object[] sourceObjects)
-            : base(defaultValue, key)
-        {
-            _targetObjects = targetObjects;
-            _souceObjects = sourceObjects;
-        }
-
         /// <summary>
-        /// Hides the base Value with new, so code holding this object as Local.Var&lt;T&gt; reads
-        /// and writes the base property instead.
+        /// The other part of Local.CompositeVar: its value logic.
         /// </summary>
-        public new T Value
+        public partial class CompositeVar<T>
         {
-           get
+            private string PropertyName { get; set; }
+
+            public CompositeVar(T defaultValue, string key, List<object> targetObjects, params object[] sourceObjects)
+                : base(defaultValue, key)
             {
-                Sources src;
-                foreach (var obj in _souceObjects)
+                _targetControls = targetObjects;
+                _sourceControls = new List<object>(sourceObjects);
+            }
+
+            /// <summary>
+            /// Hides the base Value with new, so code holding this object as Local.Var&lt;T&gt; reads
+            /// and writes the base property instead.
+            /// </summary>
+            public new T Value
+            {
+               get
                 {
-                    // Sources entries are read through the base store one at a time, in the order
-                    // given; any other object is read as a control.
-                    if (obj.GetType() == typeof(Sources))
+                    foreach (var obj in _sourceControls)
                     {
-                        var res = Get(_key, out src, new Sources[] { ((Sources)obj) });
-                        if (src != Sources.None)
-                            return res;
+                        // Sources entries are read through the base store one at a time, in the order
+                        // given; any other object is read as a control.
+                        if (obj.GetType() == typeof(Sources))
+                        {
+                            var res = new Var<T>(_key, (Sources)obj);
+                            if (res.KeyExists)
+                                return res.Value;
+                        }
+                        else
+                        {
+                            PropertyName = GetInputPropertyName(obj);
+                            var res = GetPropertyValue<Object>(obj, PropertyName);
+                            // A null property moves on to the next source. Any non-null value, even
+                            // empty text, ends the search.
+                            if (res != null)
+                                return Serialization.FromJson<T>(res.ToString());
+                        }
                     }
-                    else
+                    // No source yielded a value, so this returns default(T), not the constructor's
+                    // defaultValue.
+                    return default(T);
+                }
+                set
+                {
+                    foreach (var obj in _targetControls)
                     {
-                        PropertyName = GetInputPropertyName(obj);
-                        var res = GetPropertyValue<Object>(obj, PropertyName);
-                        // A null property moves on to the next source. Any non-null value, even
-                        // empty text, ends the search.
-                        if (res != null)
-                            return Serialization.FromJson<T>(res.ToString());
+                        // Target flags must be boxed as byte, like the Targets fields. An int such as
+                        // 1 fails this test and is handled as a control.
+                        if (obj.GetType() == typeof(byte))
+                        {
+                            new Var<T>(_key, (byte)obj, Sources.None).Value = value;
+                        }
+                        else
+                        {
+                            PropertyName = GetInputPropertyName(obj);
+                            SetPropertyValue<string>(obj, PropertyName, Serialization.ToJson<T>(value));
+                        }
                     }
                 }
-                // No source yielded a value, so this returns default(T), not the constructor's
-                // defaultValue.
-                return default(T);
             }
-            set
+
+            public static string GetInputPropertyName(Object obj)
             {
-                foreach (var obj in _targetObjects)
+                // Matches the exact type name, so subclasses of these controls fall through to "Text".
+                string InputType = obj.GetType().Name;
+                switch (InputType)
                 {
-                    // Target flags must be boxed as byte, like the Targets fields. An int such as
-                    // 1 fails this test and is handled as a control.
-                    if (obj.GetType() == typeof(byte))
-                    {
-                        Set(_key, value, ((byte)obj));
-                    }
-                    else
-                    {
-                        PropertyName = GetInputPropertyName(obj);
-                        SetPropertyValue<string>(obj, PropertyName, Serialization.ToJson<T>(value));
-                    }
+                    case "CheckBox":
+                        return "Checked";
+                    case "DropDownList":
+                        return "SelectedValue";
+                    case "RadioButtonList":
+                        return "SelectedValue";
+                    default:
+                        return "Text";
                 }
             }
-        }
 
-        public static string GetInputPropertyName(Object obj)
-        {
-            // Matches the exact type name, so subclasses of these controls fall through to "Text".
-            string InputType = obj.GetType().Name;
-            switch (InputType)
+            public void StoreProperty(Control control, string propertyName, Sources sources, bool restore)
             {
-                case "CheckBox":
-                    return "Checked";
-                case "DropDownList":
-                    return "SelectedValue";
-                case "RadioButtonList":
-                    return "SelectedValue";
-                default:
-                    return "Text";
+                // When restore is true, nothing is written.
+                if (!restore)
+                {
+                    var value = new Var<T>(Key + control.ID, sources).Value;
+                    SetPropertyValue<string>(control, propertyName, value.ToString());
+                }
             }
-        }
 
-        public void StoreProperty(Control control, string propertyName, Sources sources, bool restore)
-        {
-            // When restore is true, nothing is written.
-            if (!restore)
+            private T1 GetPropertyValue<T1>(object obj, string propertykey)
             {
-                var value = Get(Key + control.ID, sources);
-                SetPropertyValue<string>(control, propertyName, value.ToString());
+                System.Reflection.PropertyInfo p = obj.GetType().GetProperty(propertykey);
+                return (T1)p.GetValue(obj, null);
             }
-        }
 
-        private T1 GetPropertyValue<T1>(object obj, string propertykey)
-        {
-            System.Reflection.PropertyInfo p = obj.GetType().GetProperty(propertykey);
-            return (T1)p.GetValue(obj, null);
-        }
-
-        private void SetPropertyValue<T1>(object obj, string propertykey, T1 value)
-        {
-            System.Reflection.PropertyInfo p = obj.GetType().GetProperty(propertykey);
-            if (!((T1)p.GetValue(obj, null)).Equals(value))
-                p.SetValue(obj, value, null);
+            private void SetPropertyValue<T1>(object obj, string propertykey, T1 value)
+            {
+                System.Reflection.PropertyInfo p = obj.GetType().GetProperty(propertykey);
+                if (!((T1)p.GetValue(obj, null)).Equals(value))
+                    p.SetValue(obj, value, null);
+            }
         }
     }
 }

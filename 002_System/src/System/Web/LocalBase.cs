@@ -309,6 +309,22 @@ namespace System.Web
             return ret;
         }
 
+        /// <summary>
+        /// Sets a cookie from the value's JSON, with optional compression and encryption, through Cydedex.Storage.Cookie.
+        /// </summary>
+        public static bool SetCookie<T>(string key, T value, TimeSpan lifeTime, bool compressValue, bool encryptValue, string path, string domain, bool? httpOnly, bool? secure)
+        {
+            return Cydedex.Storage.Cookie.Set(key, Serialization.ToJson<T>(value), lifeTime, compressValue, encryptValue, path, domain, httpOnly, secure);
+        }
+
+        /// <summary>
+        /// Gets the value of a cookie, decompressed and decrypted as asked, through Cydedex.Storage.Cookie.
+        /// </summary>
+        public static string GetCookie(string key, bool decompress, bool decrypt)
+        {
+            return Cydedex.Storage.Cookie.Get(key, decompress, decrypt, true);
+        }
+
         #endregion
 
         #region session
@@ -424,6 +440,14 @@ namespace System.Web
                 return HttpUtility.UrlDecode(Cydedex.Compressor.UncompressFromBase64(value, true), System.Text.Encoding.UTF8);
             else
                 return value;
+        }
+
+        /// <summary>
+        /// Gets a query string value, uncompressed and decrypted as asked, through Cydedex.Storage.QueryString.
+        /// </summary>
+        public static string GetQueryString(string key, bool uncompress, bool decrypt)
+        {
+            return Cydedex.Storage.QueryString.Get(key, uncompress, decrypt);
         }
 
         /// <summary>
@@ -808,6 +832,30 @@ namespace System.Web
         {
             object value = _ctx.Cache[key];
             return value != null ? (T)value : default(T);
+        }
+        #endregion
+
+        #region server cookies
+
+        /// <summary>
+        /// The default lifetime of a server cookie, the file cache's default.
+        /// </summary>
+        public static TimeSpan DefaultServerCookieLifeTime = Cydedex.Storage.InFileCache.DefaultLifeTime;
+
+        /// <summary>
+        /// Gets the JSON text of a server cookie: an entry of Cydedex.Storage.InFileCache.
+        /// </summary>
+        public static string GetServerCookie(string path, string key)
+        {
+            return Cydedex.Storage.InFileCache.Get(path, key, false);
+        }
+
+        /// <summary>
+        /// Stores the value's JSON as a server cookie: an entry of Cydedex.Storage.InFileCache. Null removes it.
+        /// </summary>
+        public static void SetServerCookie<T>(string path, string key, T value, TimeSpan? lifeTime)
+        {
+            Cydedex.Storage.InFileCache.Set(path, key, Serialization.ToJson<T>(value), lifeTime, false, true);
         }
         #endregion
 

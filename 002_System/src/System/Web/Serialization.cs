@@ -17,16 +17,6 @@ namespace System.Web
         GZipUtf8
     }
 
-    public enum Sources
-    {
-        None = 0,
-        Session = 1,
-        Cookie = 2,
-        QueryString = 4,
-        Cache = 8,
-        SharedCache = 16
-    }
-
     public static class Serialization
     {
         public static string ToJson<T>(T obj) { return ToJson<T>(obj, Encoder.None, false); }
