@@ -66,10 +66,9 @@ namespace Cydedex.Tests
         {
             var context = Web.Request("a=1");
             LocalBase.SetQueryString("name", "bob smith & co", false, true, false);
-            string url = context.Response.RedirectLocation;
-            Assert.StartsWith("/page.aspx?a=1&name=", url);
+            Assert.StartsWith("/page.aspx?a=1&name=", context.Response.RedirectLocation);
 
-            Web.Request(url.Substring(url.IndexOf('?') + 1), context);
+            Web.Follow(context);
             Assert.Equal("bob smith & co", LocalBase.GetQueryString<string>("name", true));
             Assert.Equal(1, LocalBase.GetQueryString<int>("a"));
             Assert.Equal("1", LocalBase.GetQueryString("a"));

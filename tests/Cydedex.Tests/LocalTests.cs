@@ -8,12 +8,6 @@ namespace Cydedex.Tests
 {
     public class LocalVarTests
     {
-        private static HttpContext Follow(HttpContext context)
-        {
-            string url = context.Response.RedirectLocation;
-            return Web.Request(url.Substring(url.IndexOf('?') + 1), context);
-        }
-
         [Fact]
         public void ValueIsReadFromTheFirstSourceThatHoldsItAndWrittenToEveryOne()
         {
@@ -64,7 +58,7 @@ namespace Cydedex.Tests
             Assert.StartsWith("/page.aspx?page=1&filter=", context.Response.RedirectLocation);
             Assert.DoesNotContain("red", context.Response.RedirectLocation);
 
-            Follow(context);
+            Web.Follow(context);
             Assert.Equal("red & blue", filter.Value);
             Assert.Equal("1", new Local.String("page", Sources.QueryString).Value);
         }

@@ -9,12 +9,6 @@ namespace Cydedex.Tests
 {
     public class QueryStringTests
     {
-        private static HttpContext Follow(HttpContext context)
-        {
-            string url = context.Response.RedirectLocation;
-            return Web.Request(url.Substring(url.IndexOf('?') + 1), context);
-        }
-
         [Fact]
         public void SetRedirectsToAUrlThatGetReadsBack()
         {
@@ -22,7 +16,7 @@ namespace Cydedex.Tests
             Storage.QueryString.Set(false, "name", "bob & smith+", true, true);
             Assert.StartsWith("/page.aspx?a=1&name=", context.Response.RedirectLocation);
 
-            Follow(context);
+            Web.Follow(context);
             Assert.Equal("bob & smith+", Storage.QueryString.Get("name", true, true));
             Assert.Equal(1, Storage.QueryString.Get<int>("a"));
             Assert.Equal("1", Storage.QueryString.Get("a"));
@@ -34,7 +28,7 @@ namespace Cydedex.Tests
         {
             var context = Web.Request();
             Storage.QueryString.Set("when", new DateTime(2026, 12, 14));
-            Follow(context);
+            Web.Follow(context);
             Assert.Equal(new DateTime(2026, 12, 14), Storage.QueryString.Get<DateTime>("when"));
             Assert.Equal(0, Storage.QueryString.Get<int>("when"));
             Assert.ThrowsAny<Exception>(() => Storage.QueryString.Get<int>("when", false, false, true));

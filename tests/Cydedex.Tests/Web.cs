@@ -67,6 +67,15 @@ namespace Cydedex.Tests
         }
 
         /// <summary>
+        /// The visitor's request to the URL that context redirected to.
+        /// </summary>
+        public static HttpContext Follow(HttpContext context)
+        {
+            string url = context.Response.RedirectLocation;
+            return Request(url.Substring(url.IndexOf('?') + 1), context);
+        }
+
+        /// <summary>
         /// The body that the request's response has sent so far.
         /// </summary>
         public static string Output(HttpContext context)
