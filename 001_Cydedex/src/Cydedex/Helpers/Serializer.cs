@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Globalization;
 using Newtonsoft.Json;
 
@@ -50,7 +49,7 @@ namespace Cydedex.Helpers
             try
             {
                 if (IsPlain(typeof(T)))
-                    return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(text);
+                    return System.Web.Serialization.FromInvariantString<T>(text);
                 return JsonConvert.DeserializeObject<T>(text);
             }
             catch (Exception)
