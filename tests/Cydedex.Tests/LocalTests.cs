@@ -225,6 +225,14 @@ namespace Cydedex.Tests
 
             var agree = new Local.CompositeVar<bool>("agree", new List<object>(), new CheckBox { Checked = true });
             Assert.True(agree.Value);
+            var check = new CheckBox();
+            var agreed = new Local.CompositeVar<bool>("agreed", check, Sources.Session);
+            LocalBase.SetSession("agreed", true);
+            agreed.Value = agreed.Value;
+            Assert.True(check.Checked);
+            LocalBase.SetSession("agreed", false);
+            agreed.Value = agreed.Value;
+            Assert.False(check.Checked);
             var none = new Local.CompositeVar<int>("none", Targets.Session, Sources.Session);
             Assert.Equal(0, none.Value);
 

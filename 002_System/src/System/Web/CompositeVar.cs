@@ -108,8 +108,10 @@ namespace System.Web
             private void SetPropertyValue<T1>(object obj, string propertykey, T1 value)
             {
                 System.Reflection.PropertyInfo p = obj.GetType().GetProperty(propertykey);
-                if (!((T1)p.GetValue(obj, null)).Equals(value))
-                    p.SetValue(obj, value, null);
+                // The text takes the property's own type, such as bool for a CheckBox's Checked.
+                var typed = Convert.ChangeType(value, p.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
+                if (!p.GetValue(obj, null).Equals(typed))
+                    p.SetValue(obj, typed, null);
             }
         }
     }
