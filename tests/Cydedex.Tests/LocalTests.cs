@@ -200,6 +200,11 @@ namespace Cydedex.Tests
             var plain = new TextBox { ID = "note", Text = "hi" };
             new Local.UIPersistence<string>(plain).PersistValues(true);
             Assert.Equal("hi", LocalBase.GetSession("_note"));
+
+            var items = new DropDownList { ID = "items" };
+            LocalBase.SetSession("form_items", new[] { "a" });
+            new Local.UIPersistence<object>("form", Sources.Session, "DataSource", items).PersistValues(false);
+            Assert.Equal(new[] { "a" }, items.DataSource);
         }
     }
 

@@ -21,6 +21,12 @@ namespace Cydedex.Tests
             Assert.Equal(1, Storage.QueryString.Get<int>("a"));
             Assert.Equal("1", Storage.QueryString.Get("a"));
             Assert.Null(Storage.QueryString.Get("missing"));
+
+            context = Web.Request("q=a%2Bb+100%25");
+            Assert.Equal("a+b 100%", Storage.QueryString.Get("q"));
+            Storage.QueryString.Set("plain", "1+1 = 2%");
+            Web.Follow(context);
+            Assert.Equal("1+1 = 2%", Storage.QueryString.Get("plain"));
         }
 
         [Fact]
@@ -138,6 +144,15 @@ namespace Cydedex.Tests
             Storage.Cookie.Set("a", (string)null);
             Assert.True(context.Response.Cookies["a"].Expires < DateTime.Now);
             Assert.True(string.IsNullOrEmpty(Storage.Cookie.Get("a")));
+
+            Storage.Cookie.Set("prefs_color", "red");
+            Storage.Cookie.Set("prefs_size", "big");
+            context = Web.Request("", context);
+            Storage.Cookie.Set("prefs_size", (string)null);
+            Assert.True(context.Response.Cookies["prefs"].Expires > DateTime.Now);
+            Web.Request("", context);
+            Assert.Equal("red", Storage.Cookie.Get("prefs_color"));
+            Assert.Null(Storage.Cookie.Get("prefs_size"));
         }
 
         [Fact]
@@ -237,6 +252,26 @@ namespace Cydedex.Tests
             Storage.InFileCache.Set(sessionKey, "x");
             Storage.InFileCache.Remove("mine", Scopes.Session);
             Assert.Null(Storage.InFileCache.Get(sessionKey));
+        }
+
+        [Fact]
+        public void WritersOfOneFileAtOnceLoseNoEntry()
+        {
+            string folder = Path.Combine(Web.Folder, "shared");
+            System.Threading.Tasks.Parallel.For(0, 40, i => Storage.InFileCache.Set(folder, "one", "k" + i, i, null, false, true));
+            for (int i = 0; i < 40; i++)
+                Assert.Equal(i, Storage.InFileCache.Get<int>(folder, "one", "k" + i, false));
+        }
+
+        [Fact]
+        public void AFailedWriteThrowsItsOwnError()
+        {
+            string folder = Path.Combine(Web.Folder, "broken");
+            Storage.InFileCache.Set(folder, "bad", "x", null, false, true);
+            File.WriteAllText(Storage.InFileCache.GetFilePath(folder, "bad"), "{ not json");
+            HttpContext.Current = null;
+            Exception error = Record.Exception(() => Storage.InFileCache.Set(folder, "bad", "y", null, false, true));
+            Assert.IsType<Newtonsoft.Json.JsonReaderException>(error);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace Cydedex.Tests
@@ -38,6 +39,10 @@ namespace Cydedex.Tests
             Assert.Equal("half", store.GetChildValue(2.5));
             Assert.Equal("mon", Storage.Session.Get("menu_Monday"));
             Assert.Null(store.Value);
+
+            var mine = new SessionStore<string>("mine", SessionIdentitySource.Session);
+            mine["open"].Value = "yes";
+            Assert.Equal("yes", mine.GetChildValue("open"));
         }
 
         [Fact]
@@ -58,6 +63,12 @@ namespace Cydedex.Tests
             store.Value = null;
             store.RestoreConnectionAndSaveChanges();
             Assert.True(store.IsConnected);
+            Assert.Null(Storage.Session.Get("draft"));
+
+            store.Value = "third";
+            store.Disconnect();
+            store.Value = null;
+            store.SaveChanges();
             Assert.Null(Storage.Session.Get("draft"));
         }
 
@@ -109,6 +120,21 @@ namespace Cydedex.Tests
             store.Clear();
             Assert.False(store.KeyExists);
             Assert.Equal(default(DateTime), store.Value);
+        }
+
+        [Fact]
+        public void AStoreWithItsOwnFolderReadsWhatItWrote()
+        {
+            Web.Request();
+            string folder = Path.Combine(Web.Folder, "own");
+            var store = new InFileCacheStore<string>("note") { FolderPath = folder };
+            store.Value = "kept";
+            Assert.Equal("kept", store.Value);
+            Assert.True(File.Exists(Path.Combine(folder, "note.txt")));
+            Assert.Null(Storage.InFileCache.Get("note"));
+            Assert.True(store.KeyExists);
+            store.Clear();
+            Assert.False(store.KeyExists);
         }
 
         [Fact]

@@ -46,9 +46,8 @@ namespace Cydedex
 
         protected override T GetValue(string key)
         {
-            // Reads ignore FolderPath, IsCompressed and the lifetime; only the key and encryption
-            // flag are passed.
-            return Storage.InFileCache.Get<T>(key, IsEncrypted);
+            // Reads look in the folder that writes use; IsCompressed and the lifetime play no part.
+            return Storage.InFileCache.Get<T>(FolderPath, key, key, IsEncrypted);
         }
 
         protected override void SetValue(string key, T value)
@@ -63,11 +62,11 @@ namespace Cydedex
             {
                 // PlainValue uses the scoped Key, not a child key, so KeyExists and Clear act on
                 // the parent entry only.
-                return Storage.InFileCache.Get(Key);
+                return Storage.InFileCache.Get(FolderPath, Key, false);
             }
             set
             {
-                Storage.InFileCache.Set(Key, value);
+                Storage.InFileCache.Set<object>(FolderPath, Key, value, null, false, false);
             }
         }
     }

@@ -33,12 +33,13 @@ namespace Cydedex
 
         /// <summary>
         /// Adds one pair. The value is serialized, then URL-encoded, compressed and encrypted in
-        /// that order, the reverse of Storage.QueryString.Get.
+        /// that order, the reverse of Storage.QueryString.Get; a value neither compressed nor
+        /// encrypted is URL-encoded by ToString alone, as ASP.NET decodes it once.
         /// </summary>
         public QueryStringBuilder Append<T>(string key, T value, bool compress, bool encrypt, bool urlEncode)
         {
             string text = Serializer.Serialize(value, true);
-            if (urlEncode) text = HttpUtility.UrlEncode(text);
+            if (urlEncode && (compress || encrypt)) text = HttpUtility.UrlEncode(text);
             if (compress) text = Compressor.CompressToBase64(text);
             if (encrypt) text = CookieEncryptor.Encrypt(text);
             Set(key, text);

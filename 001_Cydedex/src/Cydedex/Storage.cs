@@ -119,6 +119,8 @@ namespace Cydedex
             {
                 string value = StorageUser.Context.Request.QueryString[key];
                 if (value == null) return null;
+                // ASP.NET has already URL-decoded a plain value, so it is returned as it is.
+                if (!decrypt && !uncompress) return value;
 
                 // ASP.NET decodes '+' in the query string to a space, but Base64 output from
                 // encryption or compression uses '+'. Restoring the '+' before decrypting keeps
@@ -128,9 +130,9 @@ namespace Cydedex
                 // encrypted must have been compressed first and encrypted second.
                 if (decrypt) value = CookieEncryptor.Decrypt(value, true);
                 if (uncompress) value = Compressor.UncompressFromBase64(value, true);
-                // URL decoding runs last, so decryption and decompression see the raw text.
-                // UrlDecode also turns any remaining '+' into a space, so a literal '+' in the
-                // plain value survives only if it was sent as %2B.
+                // URL decoding runs last, so decryption and decompression see the raw text: it
+                // undoes the URL-encoding that QueryStringBuilder.Append applies before it
+                // compresses or encrypts.
                 return HttpUtility.UrlDecode(value);
             }
 
@@ -824,16 +826,20 @@ namespace Cydedex
                     else
                     {
                         // With a subkey, only that entry inside the named cookie's value
-                        // collection changes. The other entries of that cookie are kept.
+                        // collection changes. The other entries of that cookie are kept: a
+                        // response cookie not yet set starts from the one the browser sent.
+                        if (!response.Cookies.AllKeys.Contains(keyParts[0]) && request.Cookies[keyParts[0]] != null)
+                            response.Cookies.Add(new HttpCookie(keyParts[0], request.Cookies[keyParts[0]].Value));
                         response.Cookies[keyParts[0]][keyParts[1]] = value;
+                        if (value == null) response.Cookies[keyParts[0]].Values.Remove(keyParts[1]);
                         request.Cookies.Set(response.Cookies[keyParts[0]]);
                     }
 
                     HttpCookie coockie = moreThanKeyExists ? response.Cookies[keyParts[0]] : response.Cookies[key];
                     // Only a null value expires the cookie, by setting its expiry to yesterday so
-                    // the browser drops it. With a subkey, this expiry applies to the whole named
-                    // cookie and all of its entries.
-                    if (value == null)
+                    // the browser drops it. A null subkey value clears that entry alone, and the
+                    // cookie keeps its other entries.
+                    if (value == null && !moreThanKeyExists)
                         coockie.Expires = DateTime.Now.AddDays(-1);
                     else
                         coockie.Expires = DateTime.Now.Add(lifeTime ?? DefaultLifeTime);
@@ -1148,9 +1154,6 @@ namespace Cydedex
             /// <returns>A string if the file exits and the JSON value could be deserialzed to string.</returns>
             public static string Get(string folderPath, string fileName, string key, bool decrypt)
             {
-                // GetFilePath resolves against DefaultFolderPath whatever folder is passed to it
-                // (see its body below). The folderPath argument here only matters for the expiry
-                // removal further down.
                 string filePath = GetFilePath(folderPath ?? DefaultFolderPath, fileName);
                 if (!File.Exists(filePath)) return null;
 
@@ -1159,7 +1162,12 @@ namespace Cydedex
                     // The whole file is one JSON dictionary mapping keys to entries, so every read
                     // loads and parses every entry in that file. This is why MaximumFileSize
                     // limits the file size.
-                    Dictionary<string, InFileCacheData> cacheItem = Cydedex.Helpers.Serializer.Deserialize<Dictionary<string, InFileCacheData>>(File.ReadAllText(filePath), true);
+                    // The file is read under the lock that Set writes it under, so a read never sees
+                    // a file half written.
+                    string text;
+                    lock (_lockKey)
+                        text = File.ReadAllText(filePath);
+                    Dictionary<string, InFileCacheData> cacheItem = Cydedex.Helpers.Serializer.Deserialize<Dictionary<string, InFileCacheData>>(text, true);
                     if (cacheItem != null && cacheItem.Keys.Contains(key))
                     {
                         // An entry with no ExpiryDate is treated as expiring at DateTime.MaxValue,
@@ -1252,95 +1260,102 @@ namespace Cydedex
                 if (filePath == null)
                     throw new FieldAccessException("session file could not be created under the path " + filePath);
 
-                // permits a maximum file size (since it gets loaded into memory, this must be watched for size)
-                if (!File.Exists(filePath))
+                // One request at a time checks, reads, changes and writes the cache files, so two
+                // requests that change the same file cannot each write their own copy and lose the
+                // other's update.
+                lock (_lockKey)
                 {
-                    // The empty file is created so that ReadAllText below succeeds. Its empty
-                    // content deserializes to nothing, and line 1163 then starts a new dictionary.
-                    File.CreateText(filePath).Close();
-                }
-                else
-                {
-                    // When the existing file is larger than MaximumFileSize, this key is removed
-                    // first and the new value is written after that.
-                    if (GetSize(false, folderPath, key) > MaximumFileSize)
-                        Set<object>(folderPath, fileName, key, null, null, false, false); // remove the data if it has gone bigger
-                }
-
-                try
-                {
-                    Dictionary<string, InFileCacheData> retrievedData = Cydedex.Helpers.Serializer.Deserialize<Dictionary<string, InFileCacheData>>(File.ReadAllText(filePath), throwExceptionOnSerializationError);
-                    // A null result (empty file, or a parse error when errors are not thrown)
-                    // starts an empty dictionary. Any existing entries the file held are then
-                    // overwritten by the write below.
-                    if (retrievedData == null) retrievedData = new Dictionary<string, InFileCacheData>();
-                    // A null value removes the key. Removing a key that is not present does
-                    // nothing.
-                    if (value == null)
+                    // permits a maximum file size (since it gets loaded into memory, this must be watched for size)
+                    if (!File.Exists(filePath))
                     {
-                        retrievedData.Remove(key);
+                        // The empty file is created so that ReadAllText below succeeds. Its empty
+                        // content deserializes to nothing, and line 1163 then starts a new dictionary.
+                        File.CreateText(filePath).Close();
                     }
                     else
                     {
-                        InFileCacheData cacheObject = new InFileCacheData();
-                        // A null lifetime leaves ExpiryDate unset, which means the entry never
-                        // expires. Otherwise the expiry is absolute: for example, stored at 10:00
-                        // with a 2 hour lifetime, it expires at 12:00.
-                        if (lifeTime != null) cacheObject.ExpiryDate = DateTime.Now.Add(lifeTime.Value);
-                        // The value is serialized to JSON and then stored as a string inside the
-                        // outer JSON dictionary. Get returns this inner JSON text, and Get<T>
-                        // deserializes it once more.
-                        cacheObject.Data = Serializer.Serialize(value, JsonEncoding.None, throwExceptionOnSerializationError);
-                        // Encryption is applied to the inner JSON text, so the keys and expiry
-                        // dates stay readable in the file.
-                        if (encrypt) cacheObject.Data = CookieEncryptor.Encrypt(cacheObject.Data);
-
-                        // An existing entry for the key is replaced, so the new value and its
-                        // expiry overwrite the old one.
-                        if (retrievedData.Keys.Contains(key))
-                            retrievedData[key] = cacheObject;
-                        else
-                            retrievedData.Add(key, cacheObject);
+                        // When the existing file is larger than MaximumFileSize, this key is removed
+                        // first and the new value is written after that.
+                        if (GetSize(true, folderPath, fileName) > MaximumFileSize)
+                            Set<object>(folderPath, fileName, key, null, null, false, false); // remove the data if it has gone bigger
                     }
 
-                    string serializedData = Cydedex.Helpers.Serializer.Serialize(retrievedData, JsonEncoding.None, throwExceptionOnSerializationError);
+                    try
+                    {
+                        Dictionary<string, InFileCacheData> retrievedData = Cydedex.Helpers.Serializer.Deserialize<Dictionary<string, InFileCacheData>>(File.ReadAllText(filePath), throwExceptionOnSerializationError);
+                        // A null result (empty file, or a parse error when errors are not thrown)
+                        // starts an empty dictionary. Any existing entries the file held are then
+                        // overwritten by the write below.
+                        if (retrievedData == null) retrievedData = new Dictionary<string, InFileCacheData>();
+                        // A null value removes the key. Removing a key that is not present does
+                        // nothing.
+                        if (value == null)
+                        {
+                            retrievedData.Remove(key);
+                        }
+                        else
+                        {
+                            InFileCacheData cacheObject = new InFileCacheData();
+                            // A null lifetime leaves ExpiryDate unset, which means the entry never
+                            // expires. Otherwise the expiry is absolute: for example, stored at 10:00
+                            // with a 2 hour lifetime, it expires at 12:00.
+                            if (lifeTime != null) cacheObject.ExpiryDate = DateTime.Now.Add(lifeTime.Value);
+                            // The value is serialized to JSON and then stored as a string inside the
+                            // outer JSON dictionary. Get returns this inner JSON text, and Get<T>
+                            // deserializes it once more.
+                            cacheObject.Data = Serializer.Serialize(value, JsonEncoding.None, throwExceptionOnSerializationError);
+                            // Encryption is applied to the inner JSON text, so the keys and expiry
+                            // dates stay readable in the file.
+                            if (encrypt) cacheObject.Data = CookieEncryptor.Encrypt(cacheObject.Data);
 
-                     try
-                     {
-                         bool lockTaken = false;
+                            // An existing entry for the key is replaced, so the new value and its
+                            // expiry overwrite the old one.
+                            if (retrievedData.Keys.Contains(key))
+                                retrievedData[key] = cacheObject;
+                            else
+                                retrievedData.Add(key, cacheObject);
+                        }
+
+                        string serializedData = Cydedex.Helpers.Serializer.Serialize(retrievedData, JsonEncoding.None, throwExceptionOnSerializationError);
+
                          try
                          {
-                             // The ref form sets lockTaken only once the lock is actually held, so
-                             // the finally block releases it only in that case. The same lock is
-                             // shared by all files, and only the write is inside it. Reading and
-                             // changing the dictionary happen before the lock is taken.
-                             Monitor.Enter(_lockKey, ref lockTaken);
-
-                             // Passing false as the second argument overwrites the file instead of
-                             // appending to it. The text is written as UTF-8.
-                             using (StreamWriter streamWriter = new StreamWriter(filePath, false, Encoding.UTF8))
-                                 streamWriter.Write(serializedData.Replace("\r\n", Environment.NewLine));
-                         }
-                         finally
-                         {
-                             if (lockTaken)
+                             bool lockTaken = false;
+                             try
                              {
-                                 Monitor.Exit(_lockKey);
+                                 // The ref form sets lockTaken only once the lock is actually held, so
+                                 // the finally block releases it only in that case. The same lock is
+                                 // shared by all files, and this method already holds it from the
+                                 // check for the file on; Monitor lets the same thread take it again.
+                                 Monitor.Enter(_lockKey, ref lockTaken);
+
+                                 // Passing false as the second argument overwrites the file instead of
+                                 // appending to it. The text is written as UTF-8.
+                                 using (StreamWriter streamWriter = new StreamWriter(filePath, false, Encoding.UTF8))
+                                     streamWriter.Write(serializedData.Replace("\r\n", Environment.NewLine));
+                             }
+                             finally
+                             {
+                                 if (lockTaken)
+                                 {
+                                     Monitor.Exit(_lockKey);
+                                 }
                              }
                          }
-                     }
-                     catch (FieldAccessException fae)
-                     {
-                         throw fae;
-                     }
+                         catch (FieldAccessException fae)
+                         {
+                             throw fae;
+                         }
                     
-                }
-                catch (Exception ex)
-                {
-                    // The error message is written into the current response before the exception
-                    // is rethrown. This needs an HTTP context to be present.
-                    StorageUser.Context.Response.Write(ex.Message);
-                    throw ex;
+                    }
+                    catch (Exception ex)
+                    {
+                        // The error message is written, HTML-encoded, into the current response, if
+                        // there is one, before the exception is rethrown.
+                        if (StorageUser.Context != null)
+                            StorageUser.Context.Response.Write(HttpUtility.HtmlEncode(ex.Message));
+                        throw ex;
+                    }
                 }
             }
 
@@ -1386,9 +1401,9 @@ namespace Cydedex
             /// <returns>returns the file path as a whole</returns>
             public static string GetFilePath(string folderPath, string fileName)
             {
-                // The folderPath argument is overwritten here. Every file path is built under
-                // DefaultFolderPath, and the folder is created on first use.
-                folderPath = GetFolder(DefaultFolderPath, true);
+                // A null or empty folderPath means DefaultFolderPath. The folder is created on
+                // first use.
+                folderPath = GetFolder(folderPath, true);
                 // The file name is URL-encoded and ".txt" is appended, so characters such as '/'
                 // or '\' cannot leave the cache folder. For example, "my key" becomes "my+key.txt"
                 // and "a/b" becomes "a%2fb.txt".

@@ -168,8 +168,10 @@ namespace Cydedex
                 // convert the value to a dynamic, to allow late binding when needed
                 dynamic clone = ShallowClone();
 
-                // then append the child key to the clone's key
+                // then append the child key to the clone's key, the entry GetChildValue addresses;
+                // that key holds the scope's identity already, so the clone adds none again
                 clone.Key += Global.KeyDelimiter + index;
+                clone.Scope = Scopes.Default;
 
                 // return the converted value (dynamic)
                 return clone;
@@ -228,7 +230,7 @@ namespace Cydedex
             if (!wasConnected || _valueBuffer != null)
                 SetValue(Key, wasConnected ? (T)_valueBuffer : GetValue(Key));
             else
-                this.Clear();
+                PlainValue = null;
         }
 
         public void Disconnect()

@@ -24,9 +24,8 @@ namespace Cydedex.Helpers
             if (setOnlyWhenValuesDiffer)
             {
                 var objValue = (T)prop.GetValue(obj, null);
-                // A null current value makes this comparison throw instead of being treated as
-                // different.
-                if (objValue.Equals(value))
+                // A null current value counts as different from any value but null.
+                if (Equals(objValue, value))
                     return;
             }
             
