@@ -48,7 +48,7 @@ public class Local : LocalBase
         public bool Exists { get { bool exists; Get<object>(_key, out exists, _sourceTypes); return exists; } }
         public bool IsNull { get { return !Exists; } }
 
-        public T Value
+        public virtual T Value
         {
             get { bool exists; T value = Get<T>(_key, out exists, _sourceTypes); return exists ? value : DefaultValue; }
             set { Set<T>(_key, value, _targetTypes, CookieLifeTime, CacheLifeTime); }
@@ -81,9 +81,9 @@ public class Local : LocalBase
             Value = Get<T>(_key, _sourceTypes);
         }
 
-        public void CopyToCookie() { SetCookie(_key, Value.ToString()); }
+        public void CopyToCookie() { SetCookie(_key, ToString()); }
         public void CopyToSession() { SetSession<T>(_key, Value); }
-        public void CopyToQuery() { SetQuery(_key, Value.ToString(), false); }
+        public void CopyToQuery() { SetQuery(_key, ToString(), false); }
 
         public void Clear() { Value = DefaultValue; }
 
@@ -137,7 +137,7 @@ public class Local : LocalBase
             _souceObjects = sourceObjects;
         }
 
-        public new T Value
+        public override T Value
         {
             get {
                 foreach (object souce in _souceObjects)
@@ -155,7 +155,7 @@ public class Local : LocalBase
                             return Serialization.FromJson<T>(value.ToString(), Encoder.None, false);
                     }
                 }
-                return default(T);
+                return DefaultValue;
             }
             set { foreach (object target in _targetObjects) { if (target.GetType() == typeof(byte)) Set<T>(_key, value, (byte)target); else SetPropertyValue<string>(target, "Text", Serialization.ToJson(value, Encoder.None, false)); } }
         }
@@ -169,7 +169,7 @@ public class Local : LocalBase
         private void SetPropertyValue<T1>(object obj, string propertykey, T1 value)
         {
             PropertyInfo info = obj.GetType().GetProperty(propertykey);
-            if (!((T1)info.GetValue(obj, null)).Equals(value)) info.SetValue(obj, value, null);
+            if (!Equals((T1)info.GetValue(obj, null), value)) info.SetValue(obj, value, null);
         }
     }
 

@@ -307,7 +307,7 @@ public class LocalBase
     public static string ToQueryText(NameValueCollection queryString)
     {
         string textQueryString = "";
-        for (int i = 0; i < queryString.Count; i++) textQueryString += string.Format("{0}{1}={2}", i == 0 ? "" : "&", queryString.Keys[i], queryString[i]);
+        for (int i = 0; i < queryString.Count; i++) textQueryString += string.Format("{0}{1}={2}", i == 0 ? "" : "&", HttpUtility.UrlEncode(queryString.Keys[i]), HttpUtility.UrlEncode(queryString[i]));
         return textQueryString;
     }
 

@@ -16,12 +16,12 @@ public static class Serialization
         string jsonText;
         System.Type type = typeof(T);
 
-        // With serializePrimitives false, primitives and strings go through ToString, so a string
-        // comes out without JSON quotes and a double uses the current culture. FromJson reads this
-        // text back with the invariant culture.
+        // With serializePrimitives false, primitives and strings are written as invariant text, so
+        // a string comes out without JSON quotes and a double as FromJson reads it back with the
+        // invariant culture.
         if (!serializePrimitives && (type.IsPrimitive || type.Name == "String"))
         {
-            jsonText = obj.ToString();
+            jsonText = System.Convert.ToString(obj, System.Globalization.CultureInfo.InvariantCulture);
         }
         else
         {

@@ -41,6 +41,16 @@ namespace Cydedex.Tests
             LocalBase.SetCookie<string>("a", null);
             Assert.True(context.Response.Cookies["a"].Expires < DateTime.Now);
 
+            LocalBase.SetCookie("prefs_color", "red");
+            LocalBase.SetCookie("prefs_size", "big");
+            context = Web.Request("", context);
+            LocalBase.SetCookie("prefs_size", null);
+            Assert.True(context.Response.Cookies["prefs"].Expires > DateTime.Now);
+            Web.Request("", context);
+            Assert.Equal("red", LocalBase.GetCookie("prefs_color"));
+            Assert.Null(LocalBase.GetCookie("prefs_size"));
+            context = Web.Request();
+
             context.Request.Browser = new HttpBrowserCapabilities { Capabilities = new System.Collections.Hashtable { { "cookies", "false" } } };
             Assert.False(LocalBase.SetCookie("b", "1"));
             Assert.Null(LocalBase.GetCookie("a"));
@@ -84,6 +94,12 @@ namespace Cydedex.Tests
             context = Web.Request("a=1&b=2");
             LocalBase.SetQueryString("b", "3 4");
             Assert.Equal("/page.aspx?a=1&b=3+4", context.Response.RedirectLocation);
+
+            context = Web.Request("a=x%26y%3dz&b=2");
+            LocalBase.SetQueryString("b", "3");
+            Assert.Equal("/page.aspx?a=x%26y%3dz&b=3", context.Response.RedirectLocation);
+            Web.Follow(context);
+            Assert.Equal("x&y=z", LocalBase.GetQueryString("a"));
 
             context = Web.Request("a=1&b=2");
             var query = LocalBase.SetQueryString<string>("b", null, false, true);

@@ -230,6 +230,7 @@ namespace Cydedex.Tests
 
             var agree = new Local.CompositeVar<bool>("agree", new List<object>(), new CheckBox { Checked = true });
             Assert.True(agree.Value);
+            Assert.Equal("True", agree.ToString());
             var check = new CheckBox();
             var agreed = new Local.CompositeVar<bool>("agreed", check, Sources.Session);
             LocalBase.SetSession("agreed", true);
@@ -240,6 +241,7 @@ namespace Cydedex.Tests
             Assert.False(check.Checked);
             var none = new Local.CompositeVar<int>("none", Targets.Session, Sources.Session);
             Assert.Equal(0, none.Value);
+            Assert.Equal(5, new Local.CompositeVar<int>(5, "none", new List<object>(), Sources.Session).Value);
 
             var target = new TextBox { ID = "box" };
             LocalBase.SetSession("qtybox", 9);

@@ -42,6 +42,17 @@ namespace Cydedex.Tests
             Assert.Equal("a b", Serialization.FromJson<string>("\"a b\"", Encoder.None, true));
             Assert.Null(Serialization.ToJson<string>(null));
             Assert.Equal(0, Serialization.FromJson<int>(null));
+
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(2.5, Serialization.FromJson<double>(Serialization.ToJson(2.5)));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -79,7 +90,7 @@ namespace Cydedex.Tests
             Note
         }
 
-        public class OrderRow : DataTable
+        public class OrderRow
         {
             public int OrderID { get; set; }
             public string Manufacturer { get; set; }
@@ -98,7 +109,7 @@ namespace Cydedex.Tests
 
             protected override void OnLoad(EventArgs e)
             {
-                ExcelExport<OrderRows, OrderRow>(this, "orders.xls", Rows, null, new ArrayList { "Note" });
+                ExcelExport<OrderRows, DataTable>(this, "orders.xls", Rows, null, new ArrayList { "Note" });
             }
         }
 

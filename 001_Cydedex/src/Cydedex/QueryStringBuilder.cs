@@ -52,14 +52,11 @@ namespace Cydedex
         }
 
         /// <summary>
-        /// "k=v&amp;k2=v2" without "?", each key and value URL-encoded.
+        /// "k=v&amp;k2=v2" without "?", each key and value URL-encoded by LocalBase.ToQueryText.
         /// </summary>
         public override string ToString()
         {
-            var encoded = new NameValueCollection();
-            foreach (string key in this)
-                encoded.Add(HttpUtility.UrlEncode(key), HttpUtility.UrlEncode(this[key]));
-            return LocalBase.ToQueryText(encoded);
+            return LocalBase.ToQueryText(this);
         }
     }
 }

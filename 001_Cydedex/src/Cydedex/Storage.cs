@@ -618,9 +618,8 @@ namespace Cydedex
                 catch (Exception ex)
                 {
                     // Any other failure while reading the cookie is rethrown as an
-                    // ArgumentException. The original exception's inner exception becomes its
-                    // inner exception.
-                    throw new ArgumentException(ex.Message, ex.InnerException);
+                    // ArgumentException, with the original exception as its inner exception.
+                    throw new ArgumentException(ex.Message, ex);
                 }
 
                 // When the cookie is missing, cookieValue stays null, and that null is passed on

@@ -290,7 +290,7 @@ namespace Cydedex
         public static string GetQuery(string key, bool uncompress)
         {
             if (uncompress)
-                return Compression.UnzipFromUtf8(HttpUtility.UrlDecode(ctx.Request.QueryString[key], System.Text.Encoding.UTF8));
+                return HttpUtility.UrlDecode(Compression.UnzipFromUtf8(ctx.Request.QueryString[key]), System.Text.Encoding.UTF8);
             else
                 return ctx.Request.QueryString[key];
         }
@@ -348,10 +348,11 @@ namespace Cydedex
         {
             NameValueCollection collection = GetEditableCopy(originalQueryString);
 
-            string encodedValue = Serialization.ToJson(value, Encoder.Url, false);
+            // ToQueryText URL-encodes the value; compressed text is URL-encoded before it is zipped too
+            string encodedValue = Serialization.ToJson(value, compress ? Encoder.Url : Encoder.None, false);
             if (compress)
             {
-                encodedValue = HttpUtility.UrlEncode(Compression.ZipToUtf8(encodedValue), System.Text.Encoding.UTF8);
+                encodedValue = Compression.ZipToUtf8(encodedValue);
             }
             
             if (value != null)
@@ -374,7 +375,7 @@ namespace Cydedex
             string queryText = "";
             for (int i = 0; i < queryString.Count; i++)
             {
-                queryText += string.Format("{0}{1}={2}", i == 0 ? "" : "&", queryString.Keys[i], queryString[i]);
+                queryText += string.Format("{0}{1}={2}", i == 0 ? "" : "&", HttpUtility.UrlEncode(queryString.Keys[i]), HttpUtility.UrlEncode(queryString[i]));
             }
             if (queryText.Length > 2048)
             {

@@ -23,7 +23,7 @@ namespace Cydedex
             Type type = typeof(T);
             if (!serializePrimitives && (type.IsPrimitive || type.Name == "String"))
             {
-                json = obj.ToString();
+                json = Convert.ToString(obj, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {

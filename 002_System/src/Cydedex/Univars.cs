@@ -67,7 +67,7 @@ namespace Cydedex
       public bool IsNull { get { return ! Exists; } }
 
       public T DefaultValue = default (T);
-      public T Value
+      public virtual T Value
       {
         // When no source holds the key, the getter returns DefaultValue, not default(T).
         get { bool ok; T v = Get<T> (_key, out ok, CompressedTypes, _sourceTypes);
@@ -97,7 +97,7 @@ namespace Cydedex
       public string ToString (Encoder encoder, bool serializePrimitives) { return Serialization.ToJson<T> (Value, encoder, serializePrimitives); }
       public void SetFromSerializedString (string serializedText, Encoder encoder, bool deserializePrimitives)
       {
-        Value = Serialization.FromJson<T> (serializedText, Encoder.None, deserializePrimitives);
+        Value = Serialization.FromJson<T> (serializedText, encoder, deserializePrimitives);
       }
       /// <summary>
       /// This reads from the sources in order and writes the result through the Value setter, so it
@@ -105,9 +105,9 @@ namespace Cydedex
       /// </summary>
       public void  CopySourceToAllTargets () { Value = Get<T> (_key, CompressedTypes, _sourceTypes); }
 
-      public void CopyToCookie () { SetCookie (_key, Value.ToString ()); }
+      public void CopyToCookie () { SetCookie (_key, ToString ()); }
       public void CopyToSession () { SetSession<T> (_key, Value); }
-      public void CopyToQuery () { SetQuery (_key, Value.ToString ()); }
+      public void CopyToQuery () { SetQuery (_key, ToString ()); }
 
       /// <summary>
       /// Clearing writes DefaultValue to the targets instead of removing the entries. Afterwards
@@ -148,7 +148,7 @@ namespace Cydedex
       {
         // If no source holds the key, this returns null rather than DefaultValue, so a missing
         // value can be told apart from a stored default.
-        get { bool ok; T v = Get<T> (_key, out ok, _sourceTypes); return ok ? new T? (v) : null as T?; }
+        get { bool ok; T v = Get<T> (_key, out ok, CompressedTypes, _sourceTypes); return ok ? new T? (v) : null as T?; }
         // A null assignment is written as a null object, so the targets keep the key with no
         // value.
         set { if (value == null) Set<object> (_key, null, _targetTypes, CookieLifeTime, CacheLifeTime, CompressedTypes); else Set<T> (_key, value.Value, _targetTypes, CookieLifeTime, CacheLifeTime, CompressedTypes); }
@@ -172,7 +172,7 @@ namespace Cydedex
       { _targetObjects = targetObjects;
         _souceObjects = sourceObjects;
       }
-      public new T Value
+      public override T Value
       {
         get {  foreach (object souceObject in _souceObjects)
                {
@@ -189,8 +189,8 @@ namespace Cydedex
                    if (vp != null) return Serialization.FromJson<T> (vp.ToString ());
                  }
                }
-               // When nothing matches, the result is default(T), not DefaultValue.
-               return default (T);
+               // When nothing matches, the result is DefaultValue.
+               return DefaultValue;
         }
         // A target that is a boxed byte is used as a target mask. Any other object, a boxed int
         // included, gets the JSON text written to its Text property.
@@ -208,7 +208,7 @@ namespace Cydedex
       { PropertyInfo propertyInfo = obj.GetType ().GetProperty (propertykey);
         // The property is written only when its text differs, which avoids assigning an unchanged
         // value to it.
-        if (! ((T1) propertyInfo.GetValue (obj, null)).Equals (value)) propertyInfo.SetValue (obj, value, null);
+        if (! Equals ((T1) propertyInfo.GetValue (obj, null), value)) propertyInfo.SetValue (obj, value, null);
       }
     } //End of CompositeVar<T>
 

@@ -338,7 +338,7 @@ namespace System.Web
             }
             #endregion
 
-            public T Value
+            public virtual T Value
             {
                 get
                 {

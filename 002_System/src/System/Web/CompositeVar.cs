@@ -22,10 +22,10 @@ namespace System.Web
             }
 
             /// <summary>
-            /// Hides the base Value with new, so code holding this object as Local.Var&lt;T&gt; reads
-            /// and writes the base property instead.
+            /// Overrides the base Value, so the members inherited from Local.Var&lt;T&gt; read and
+            /// write the sources and targets given here too.
             /// </summary>
-            public new T Value
+            public override T Value
             {
                get
                 {
@@ -49,9 +49,8 @@ namespace System.Web
                                 return Serialization.FromJson<T>(res.ToString());
                         }
                     }
-                    // No source yielded a value, so this returns default(T), not the constructor's
-                    // defaultValue.
-                    return default(T);
+                    // No source yielded a value, so this returns the constructor's defaultValue.
+                    return DefaultValue;
                 }
                 set
                 {
@@ -110,7 +109,7 @@ namespace System.Web
                 System.Reflection.PropertyInfo p = obj.GetType().GetProperty(propertykey);
                 // The text takes the property's own type, such as bool for a CheckBox's Checked.
                 var typed = Convert.ChangeType(value, p.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
-                if (!p.GetValue(obj, null).Equals(typed))
+                if (!Equals(p.GetValue(obj, null), typed))
                     p.SetValue(obj, typed, null);
             }
         }

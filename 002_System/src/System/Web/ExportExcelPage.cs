@@ -86,7 +86,7 @@ namespace System.Web
             buffer.Append("\r\n");
             //Add Data
 
-            foreach (M dataItem in dataColloection)
+            foreach (object dataItem in dataColloection)
             {
                 //add item number
                 buffer.Append(currentRow.ToString());
@@ -100,7 +100,7 @@ namespace System.Web
                     label = columnAttributes.Length > 0 ? columnAttributes[0].Description : string.Empty;
 
                     html = string.Empty;
-                    PropertyInfo propertyInfo = typeof(M).GetProperty(exportField);
+                    PropertyInfo propertyInfo = exportType.GetProperty(exportField);
                     if (!notExportFields.Contains(exportField))
                     {
                         switch (label)

@@ -343,7 +343,7 @@ namespace System.Web
                     // Targets derived in the constructor are stored just like explicit flags. A
                     // later change to SourceTypes therefore leaves them as they were, unless
                     // TargetTypes is first set back to null.
-                    this.SetTargetTypes(this._targetTypes, value);
+                    this.SetTargetTypes(this._targetTypes, this._sourceTypes);
                 }
             }
 

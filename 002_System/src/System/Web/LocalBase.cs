@@ -193,13 +193,19 @@ namespace System.Web
                 }
                 else
                 {
+                    // Start from the cookie the browser sent, so its other sub-values are kept
+                    if (Array.IndexOf(response.Cookies.AllKeys, cookieKeys[0]) < 0 && request.Cookies[cookieKeys[0]] != null)
+                        response.Cookies.Add(new HttpCookie(cookieKeys[0], request.Cookies[cookieKeys[0]].Value));
                     cookie = response.Cookies[cookieKeys[0]];
                     cookie[cookieKeys[1]] = value;
+                    // A null sub-value is removed alone, and the cookie keeps the others
+                    if (value == null)
+                        cookie.Values.Remove(cookieKeys[1]);
                     request.Cookies.Set(cookie);
                 }
 
                 // Set cookie options
-                if (value == null)
+                if (value == null && !isMultiValueCookieKey)
                 {
                     // Set cookie expiry in the past so it gets deleted by the browser
                     cookie.Expires = DateTime.Now.AddDays(-1);
@@ -292,7 +298,7 @@ namespace System.Web
             }
             catch (Exception e)
             {
-                throw new ArgumentException(e.Message, e.InnerException);
+                throw new ArgumentException(e.Message, e);
             }
             if (cookie != null)
             {
@@ -556,9 +562,10 @@ namespace System.Web
         public static NameValueCollection SetQueryString<T>(NameValueCollection originalQueryString, string key, T value, bool compressValue, bool skipRefresh)
         {
             NameValueCollection queryString = GetEditableCopy(originalQueryString);
-            string strValue = Serialization.ToJson<T>(value, Encoder.Url, false);
+            // ToQueryText URL-encodes the value; compressed text is URL-encoded before it is compressed too
+            string strValue = Serialization.ToJson<T>(value, compressValue ? Encoder.Url : Encoder.None, false);
             if (compressValue)
-                strValue = HttpUtility.UrlEncode(Cydedex.Compressor.CompressToBase64(strValue));
+                strValue = Cydedex.Compressor.CompressToBase64(strValue);
 
             if (value != null)
             {
@@ -579,7 +586,7 @@ namespace System.Web
         }
 
         /// <summary>
-        /// Converts a NameValueCollection to a pain-text string.
+        /// Converts a NameValueCollection to query text, each key and value URL-encoded.
         /// </summary>
         /// <param name="queryString"></param>
         /// <returns></returns>
@@ -588,10 +595,10 @@ namespace System.Web
             string queryText = "";
             for (int i = 0; i < queryString.Count; i++)
             {
-                queryText += string.Format("{0}{1}={2}", i == 0 ? "" : "&", queryString.Keys[i], queryString[i]);
+                queryText += string.Format("{0}{1}={2}", i == 0 ? "" : "&", HttpUtility.UrlEncode(queryString.Keys[i]), HttpUtility.UrlEncode(queryString[i]));
             }
             if (queryText.Length > 2048)
-                throw new ArgumentOutOfRangeException("The size of the query string has reached " + queryText.Length + "(Maximum allowed is 2048).");
+                throw new ArgumentOutOfRangeException("queryString", "The size of the query string has reached " + queryText.Length + "(Maximum allowed is 2048).");
 
             return queryText;
         }
@@ -683,7 +690,7 @@ namespace System.Web
         public static void RedirectTo(string url, string queryString, string anchor)
         {
 
-            _ctx.Response.Redirect(CreateUrl(url, queryString.ToString(), anchor));
+            _ctx.Response.Redirect(CreateUrl(url, queryString, anchor));
 
         }
 
@@ -718,7 +725,7 @@ namespace System.Web
         /// <param name="value">The object to cache</param>
         public static void SetCache(string key, object value)
         {
-            SetCache<object>(key, value, DefaultCookieLifeTime, null, CacheItemPriority.Normal, null);
+            SetCache<object>(key, value, DefaultCacheLifeTime, null, CacheItemPriority.Normal, null);
         }
         /// <summary>
         /// Inserts an object into the threaded cache. If the object already exists, it is overwritten. The object will apply for the current user's session only.
@@ -729,7 +736,7 @@ namespace System.Web
         /// <param name="value">The object to cache</param>
         public static void SetCache<T>(string key, T value)
         {
-            SetCache<T>(key, value, DefaultCookieLifeTime, null, CacheItemPriority.Normal, null);
+            SetCache<T>(key, value, DefaultCacheLifeTime, null, CacheItemPriority.Normal, null);
         }
         /// <summary>
         /// Inserts an object instance into the threaded cache with the specified key, a lifetime. If the object already exists, it is overwritten. The object will apply for the current user's session only.

@@ -35,7 +35,7 @@ namespace System.Web
             if (!serializePrimitives && (type.IsPrimitive || type.Name == "String"))
             {
                 //just encode the object to string and return the object 
-                jsonTxt = obj.ToString();
+                jsonTxt = Convert.ToString(obj, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
