@@ -158,7 +158,7 @@ namespace Cydedex
     /// <summary>
     /// Sources can mix Sources values and objects that have a Text property, such as controls. They
     /// are tried in the order given. The base constructor gets no source list, so the inherited
-    /// members fall back to Session.
+    /// members that read the stores themselves, such as Exists, fall back to Session.
     /// </summary>
     public class CompositeVar<T> : Var<T>
     {
