@@ -1319,27 +1319,11 @@ namespace Cydedex
 
                          try
                          {
-                             bool lockTaken = false;
-                             try
-                             {
-                                 // The ref form sets lockTaken only once the lock is actually held, so
-                                 // the finally block releases it only in that case. The same lock is
-                                 // shared by all files, and this method already holds it from the
-                                 // check for the file on; Monitor lets the same thread take it again.
-                                 Monitor.Enter(_lockKey, ref lockTaken);
-
-                                 // Passing false as the second argument overwrites the file instead of
-                                 // appending to it. The text is written as UTF-8.
-                                 using (StreamWriter streamWriter = new StreamWriter(filePath, false, Encoding.UTF8))
-                                     streamWriter.Write(serializedData.Replace("\r\n", Environment.NewLine));
-                             }
-                             finally
-                             {
-                                 if (lockTaken)
-                                 {
-                                     Monitor.Exit(_lockKey);
-                                 }
-                             }
+                             // The write runs under the lock taken above, which is shared by all
+                             // files. Passing false as the second argument overwrites the file
+                             // instead of appending to it. The text is written as UTF-8.
+                             using (StreamWriter streamWriter = new StreamWriter(filePath, false, Encoding.UTF8))
+                                 streamWriter.Write(serializedData.Replace("\r\n", Environment.NewLine));
                          }
                          catch (FieldAccessException fae)
                          {
