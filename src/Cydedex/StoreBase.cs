@@ -220,15 +220,14 @@ namespace Cydedex
 
         public void SaveChanges(bool restoreConnection)
         {
-            // Despite its name, wasConnected is true when the store is currently disconnected, and
-            // the branch below relies on that inverted meaning.
-            bool wasConnected = !_isConnected;
+            // Read before restoreConnection reconnects the store.
+            bool wasDisconnected = !_isConnected;
             if (restoreConnection)
                 _isConnected = true;
             // When connected, the stored value is re-read and written back; when disconnected, a
             // non-null buffer is written and a null buffer clears the entry.
-            if (!wasConnected || _valueBuffer != null)
-                SetValue(Key, wasConnected ? (T)_valueBuffer : GetValue(Key));
+            if (!wasDisconnected || _valueBuffer != null)
+                SetValue(Key, wasDisconnected ? (T)_valueBuffer : GetValue(Key));
             else
                 PlainValue = null;
         }
