@@ -21,7 +21,7 @@ namespace System.Web
             OrderID,
             [HearderTxt("lbl_CreateDate")]
             OrderCreateDate,
-            [Description("PriceCol")]
+            [Description(PRICE_COL)]
             [HearderTxt("lbl_TotalPrice")]
             Price,
 
@@ -35,7 +35,7 @@ namespace System.Web
             [HearderTxt("lbl_OrderQty")]
             OrderQty,
             [HearderTxt("lbl_UnitPrice")]
-            [Description("PriceCol")]
+            [Description(PRICE_COL)]
             UnitPrice,
 
             [Description(CUSTOM_COL)]

@@ -15,9 +15,7 @@ using System;
 
         public HearderTxtAttribute(string header)
         {
-            string DefaultValue = string.Empty;
-            DefaultValue = "";
-            HeaderTxt = (string.Empty == DefaultValue ? header : DefaultValue);
+            HeaderTxt = header;
         }
     }
     
