@@ -65,7 +65,7 @@ namespace System.Web
             where M : System.Data.DataTable
         {
             int currentRow = firstRow.HasValue ? firstRow.Value : 1;
-            string html = string.Empty;
+            string cellText = string.Empty;
             string label = string.Empty;
             StringBuilder buffer = new StringBuilder();
             //Add header
@@ -99,27 +99,27 @@ namespace System.Web
                     DescriptionAttribute[] columnAttributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
                     label = columnAttributes.Length > 0 ? columnAttributes[0].Description : string.Empty;
 
-                    html = string.Empty;
+                    cellText = string.Empty;
                     PropertyInfo propertyInfo = exportType.GetProperty(exportField);
                     if (!notExportFields.Contains(exportField))
                     {
                         switch (label)
                         {
                             case QTY_COL:
-                                html = "";
+                                cellText = "";
                                 break;
                             case PRICE_COL:
-                                html = "";
+                                cellText = "";
                                 break;
                             case CUSTOM_COL:
-                                html = "";
+                                cellText = "";
                                 break;
                             default:
-                                html = Convert.ToString(propertyInfo.GetValue(dataItem, null));
+                                cellText = Convert.ToString(propertyInfo.GetValue(dataItem, null));
                                 break;
                         }
 
-                        buffer.Append(html);
+                        buffer.Append(cellText);
                         buffer.Append("\t");
                     }
                 }
@@ -134,8 +134,7 @@ namespace System.Web
             }
 
             // Export Text
-            String strExcelString = buffer.ToString();
-            byte[] dataBuffer = Encoding.UTF8.GetBytes(strExcelString);
+            byte[] dataBuffer = Encoding.UTF8.GetBytes(buffer.ToString());
 
 
             // Append Text
