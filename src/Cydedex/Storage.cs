@@ -1049,7 +1049,7 @@ namespace Cydedex
             /// <summary>
             /// 1024 * 1024 * 10 = 10,485,760 bytes.
             /// </summary>
-            public static double MaximumFileSize = (double)(1024*1024*10); // represents 10 MB
+            public static double MaximumFileSize = 1024*1024*10; // represents 10 MB
 
             /// <summary>
             /// Default lifetime for each object.

@@ -16,7 +16,7 @@ namespace System.Web
         protected static HttpContext _ctx { get { return HttpContext.Current; } }
         public static TimeSpan DefaultSessionLifeTime
         {
-            get { return TimeSpan.FromMinutes((double)_ctx.Session.Timeout); }
+            get { return TimeSpan.FromMinutes(_ctx.Session.Timeout); }
             set { _ctx.Session.Timeout = (int)value.TotalMinutes; }
         }
         #endregion
