@@ -1268,7 +1268,7 @@ namespace Cydedex
                     if (!File.Exists(filePath))
                     {
                         // The empty file is created so that ReadAllText below succeeds. Its empty
-                        // content deserializes to nothing, and line 1163 then starts a new dictionary.
+                        // content deserializes to nothing, and a new dictionary is started below.
                         File.CreateText(filePath).Close();
                     }
                     else
